@@ -53,14 +53,20 @@ namespace brirotec
                     {
                         // Export turns CR and LF into the bytes F0 and F1 so that each entry stays
                         // on one text line; a string already holding F0 or F1 would be turned into
-                        // a line break on import.
+                        // a line break on import, so the export stops and its text file is removed.
                         if (b1 == 0xF0)
                         {
                           System.Console.WriteLine("Error! This file contains 0xF0 byte. Can't be converted.");
+                          f2.Close();
+                          System.IO.File.Delete(f2.Name);
+                          return;
                         }
                         if (b1 == 0xF1)
                         {
                           System.Console.WriteLine("Error! This file contains 0xF1 byte. Can't be converted.");
+                          f2.Close();
+                          System.IO.File.Delete(f2.Name);
+                          return;
                         }
 
                         if (b1 == 0x0d)

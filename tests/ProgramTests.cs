@@ -59,12 +59,14 @@ namespace brirotec.Tests
         }
 
         [Fact]
-        public void ExportWarnsOfStandInBytes()
+        public void ExportRefusesStandInBytes()
         {
-            var (dir, output) = Run("odd.strings", "\xAE\xF3\x85\x3E\x01\0\0\0" + "\x07\0\0\0\x10\0\0\0" + "x\u00F0\u00F1\0");
-            string nl = Environment.NewLine;
-            Assert.Equal("Error! This file contains 0xF0 byte. Can't be converted." + nl + "Error! This file contains 0xF1 byte. Can't be converted." + nl + "1 strings exported." + nl, output);
-            Assert.Equal("\xEF\xBB\xBF" + "00000001\r\n" + "00000007 x\u00F0\u00F1\r\n", Written(dir, "odd.txt"));
+            foreach (string b in new[] { "F0", "F1" })
+            {
+                var (dir, output) = Run("odd.strings", "\xAE\xF3\x85\x3E\x01\0\0\0" + "\x07\0\0\0\x10\0\0\0" + "x" + (char)Convert.ToByte(b, 16) + "y\0");
+                Assert.Equal("Error! This file contains 0x" + b + " byte. Can't be converted." + Environment.NewLine, output);
+                Assert.Single(System.IO.Directory.GetFileSystemEntries(dir));
+            }
         }
     }
 }
