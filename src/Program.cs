@@ -106,12 +106,12 @@ namespace brirotec
                 f1.ReadByte();
                 f1.ReadByte();
 
-                System.IO.FileStream f2 = new System.IO.FileStream(System.IO.Path.GetFileNameWithoutExtension(args[0]) + ".strings", System.IO.FileMode.Create); ;
+                System.IO.FileStream f2 = new System.IO.FileStream(System.IO.Path.GetFileNameWithoutExtension(args[0]) + ".strings", System.IO.FileMode.Create);
                 System.IO.BinaryWriter wr = new System.IO.BinaryWriter(f2);
                 // Little-endian, this writes bytes AE F3 85 3E, so a packed file begins with the
                 // three bytes checked above and the exporter skips the fourth.
-                wr.Write((Int32)0x3E85F3AE);
-                wr.Write((Int32)count);
+                wr.Write(0x3E85F3AE);
+                wr.Write(count);
                 // Reserves count * 8 bytes for the key/offset table after the 8-byte header; e.g.
                 // 3 entries put the first string at offset 8 + 24 = 32.
                 f2.Seek(count * 8, System.IO.SeekOrigin.Current);
@@ -151,7 +151,7 @@ namespace brirotec
                 for (int i = 0; i < count; i++)
                 {
                     wr.Write(keys[i]);
-                    wr.Write((Int32)pos[i]);
+                    wr.Write(pos[i]);
                 }
 
                 System.Console.WriteLine(count + " strings imported.");
